@@ -34,4 +34,18 @@ namespace StarFightorDemo
             }
         }
     }
+
+    /// <summary>
+    /// Reads the sky's model, then its texture.
+    /// </summary>
+    public class SkyReader : ContentTypeReader<Sky>
+    {
+        protected override Sky Read(ContentReader input, Sky existingInstance)
+        {
+            Sky sky = new Sky();
+            sky.Model = input.ReadObject<Model>();
+            sky.Texture = input.ReadObject<Texture>();
+            return sky;
+        }
+    }
 }

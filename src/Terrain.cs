@@ -1,8 +1,6 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
-using ETFEngine;
-using Components;
 using System.Collections.Generic;
 
 namespace StarFightorDemo

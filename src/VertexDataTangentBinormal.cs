@@ -7,7 +7,7 @@ using Microsoft.Xna.Framework.Media;
 namespace StarFightorDemo
 {
     //vertexdata for normal mapping
-    public struct VertexDataPNTTB{
+    public struct VertexDataTangentBinormal{
 
         public Vector3 Position;
         public Vector3 Normal;//definiert die normalenrichtung eines Punktes
