@@ -72,10 +72,10 @@ namespace ContentPipeline
                     w.Write(new byte[] { (byte)red(x, y), 0, 0, 255 });
         }
 
-        // Placeholder hills, with a cliff band (steeper than 50 degrees) between Z = 150 and 250.
+        // Placeholder hills, with a cliff band (steeper than 50 degrees) between Z = 150 and 350.
         static float Height(float x, float z)
         {
-            return 30 * (float)(Math.Sin(x / 130) * Math.Cos(z / 110)) + 150 * Math.Clamp((z - 150) / 100, 0, 1);
+            return 30 * (float)(Math.Sin(x / 130) * Math.Cos(z / 110)) + 300 * Math.Clamp((z - 150) / 200, 0, 1);
         }
 
         // The terrain: vertices on the HeightMapInfo grid, its Tag the HeightMapInfo itself.

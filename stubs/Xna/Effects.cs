@@ -49,6 +49,7 @@ namespace Microsoft.Xna.Framework.Graphics
         public void SetValue(Matrix[] v) { value = v.Clone(); }
 
         public float GetValueSingle() { return (float)value; }
+        public Vector2 GetValueVector2() { return (Vector2)value; }
         public Vector3 GetValueVector3() { return (Vector3)value; }
         public Matrix GetValueMatrix() { return (Matrix)value; }
         public Texture2D GetValueTexture2D() { return (Texture2D)value; }
