@@ -145,8 +145,8 @@ namespace StarFightorDemo
             gSampleOffsets = new Vector2[15];
             gSampleWeights = new float[15];
 
-            // Both calls write into the same two arrays, so only the vertical offsets from the
-            // second call survive. The horizontal blur pass therefore samples along Y as well.
+            // Both calls write into the same two arrays, so each blur pass generates its own
+            // direction's offsets again before it hands them on.
             GenerateGaussianOffsets(false, new Vector2(1.0f / content1.BackBufferWidth, 1.0f / content1.BackBufferHeight));
             GenerateGaussianOffsets(true, new Vector2(1.0f / content1.BackBufferWidth, 1.0f / content1.BackBufferHeight));
 
@@ -557,6 +557,7 @@ namespace StarFightorDemo
             blurH.Parameters["ViewportSize"].SetValue(texSize);
             blurH.Parameters["MatrixTransform"].SetValue(transform);
             blurH.Parameters["screenMap"].SetValue(screenMap);
+            GenerateGaussianOffsets(true, new Vector2(1.0f / backBufferWidth, 1.0f / backBufferHeight));
             blurH.Parameters["sampleOffsets"].SetValue(gSampleOffsets);
             blurH.Parameters["sampleWeights"].SetValue(gSampleWeights);
             foreach (EffectPass pass in blurH.CurrentTechnique.Passes)
@@ -578,15 +579,13 @@ namespace StarFightorDemo
 
 
             sprite.Begin(SpriteBlendMode.None, SpriteSortMode.Deferred, SaveStateMode.None);
-            // This technique comes from the cloned effect but is assigned to the "spritebatch"
-            // effect, so the vertical pass depends on both effects exposing a technique of that
-            // name.
-            blurH.CurrentTechnique = currentEffect.Techniques["BlurVertical"];
+            blurH.CurrentTechnique = blurH.Techniques["BlurVertical"];
             blurH.Begin();
             blurH.Parameters["TextureSize"].SetValue(texSize);
             blurH.Parameters["ViewportSize"].SetValue(texSize);
             blurH.Parameters["MatrixTransform"].SetValue(transform);
             blurH.Parameters["blurHorizontalMap"].SetValue(blurredHScreenMap);
+            GenerateGaussianOffsets(false, new Vector2(1.0f / backBufferWidth, 1.0f / backBufferHeight));
             blurH.Parameters["sampleOffsets"].SetValue(gSampleOffsets);
             blurH.Parameters["sampleWeights"].SetValue(gSampleWeights);
             foreach (EffectPass pass in blurH.CurrentTechnique.Passes)
@@ -628,6 +627,7 @@ namespace StarFightorDemo
             currentEffect.Begin();
 
             currentEffect.Parameters["screenMap"].SetValue(screenMap);
+            GenerateGaussianOffsets(true, new Vector2(1.0f / backBufferWidth, 1.0f / backBufferHeight));
             currentEffect.Parameters["sampleOffsets"].SetValue(gSampleOffsets);
             currentEffect.Parameters["sampleWeights"].SetValue(gSampleWeights);
             foreach (EffectPass pass in currentEffect.CurrentTechnique.Passes)
@@ -651,6 +651,7 @@ namespace StarFightorDemo
             currentEffect.Begin();
 
             currentEffect.Parameters["blurHorizontalMap"].SetValue(blurredHScreenMap);
+            GenerateGaussianOffsets(false, new Vector2(1.0f / backBufferWidth, 1.0f / backBufferHeight));
             currentEffect.Parameters["sampleOffsets"].SetValue(gSampleOffsets);
             currentEffect.Parameters["sampleWeights"].SetValue(gSampleWeights);
             foreach (EffectPass pass in currentEffect.CurrentTechnique.Passes)

@@ -193,6 +193,30 @@ namespace StarFightorDemo.Tests
         }
 
         [Fact]
+        public void VerticalBlurPassesAreHandedVerticalOffsets()
+        {
+            Effect clone = Start.Field<Effect>(game.scene, "currentEffect");
+            game.scene.generateBlurMap(ref game.camera, ref device);
+            game.scene.generateBlurMapXBOX(ref game.camera, ref device);
+            foreach (Effect pass in new[] { blur, clone })
+            {
+                Vector2[] offsets = pass.Parameters["sampleOffsets"].GetValueVector2Array(15);
+                for (int i = 1; i < 15; i++)
+                {
+                    Assert.Equal(0f, offsets[i].X);
+                    Assert.Equal((i + 1) / 2 * 2 - 1, Math.Abs(offsets[i].Y) * 600, 3);
+                }
+            }
+        }
+
+        [Fact]
+        public void VerticalBlurTechniqueBelongsToTheEffectThatRunsIt()
+        {
+            game.scene.generateBlurMap(ref game.camera, ref device);
+            Assert.Same(blur.Techniques["BlurVertical"], blur.CurrentTechnique);
+        }
+
+        [Fact]
         public void XboxBlurRunsOnTheCloneAndLeavesTheSceneEffect()
         {
             EffectTechnique technique = effect.CurrentTechnique;
