@@ -1,7 +1,6 @@
 // Stand-in for the XNA Framework 3.1 graphics device: it rasterizes nothing, but keeps the
 // state, buffers, render targets and textures that are set on it.
 using System;
-using System.Collections.Generic;
 using System.Runtime.InteropServices;
 
 namespace Microsoft.Xna.Framework.Graphics
