@@ -17,6 +17,7 @@ namespace StarFightorDemo
         private int modelType;
         private bool motionBlur = true;
         private List<ManagedModel> instances = new List<ManagedModel>();
+        private BoundingSphere bSphere;
 
         /// <summary>
         /// Puts the effect on every part of the model. Model type 5 is a single mesh, which
@@ -26,8 +27,10 @@ namespace StarFightorDemo
         {
             this.model = model;
             this.modelType = modelType;
+            bSphere = model.Meshes[0].BoundingSphere;
             foreach (ModelMesh mesh in model.Meshes)
             {
+                bSphere = BoundingSphere.CreateMerged(bSphere, mesh.BoundingSphere);
                 foreach (ModelMeshPart meshPart in mesh.MeshParts)
                 {
                     meshPart.Effect = effect;
@@ -56,17 +59,12 @@ namespace StarFightorDemo
             set { motionBlur = value; }
         }
 
+        /// <summary>
+        /// The bounding sphere of all the model's meshes, merged once when the container is made.
+        /// </summary>
         public BoundingSphere BSphere
         {
-            get
-            {
-                BoundingSphere sphere = model.Meshes[0].BoundingSphere;
-                foreach (ModelMesh mesh in model.Meshes)
-                {
-                    sphere = BoundingSphere.CreateMerged(sphere, mesh.BoundingSphere);
-                }
-                return sphere;
-            }
+            get { return bSphere; }
         }
         #endregion
 
