@@ -24,15 +24,23 @@ namespace StarFightorDemo.Tests
             return grid;
         }
 
+        // The normals display over the grid, as SceneManager sets it up for the terrain.
+        static DisplayNormals Display(VertexData[] grid, int[] indices, out VertexDataTangentBinormal[] tb)
+        {
+            GraphicsDevice device = Start.Game().GraphicsDevice;
+            DisplayNormals normals = new DisplayNormals(ref device);
+            normals.setIndexData(indices);
+            tb = normals.initNormals(grid);
+            return normals;
+        }
+
         [Fact]
         public void TangentsFollowUAndBinormalsFollowV()
         {
             int[] indices;
+            VertexDataTangentBinormal[] tb;
             VertexData[] grid = Grid(out indices);
-            GraphicsDevice device = Start.Game().GraphicsDevice;
-            DisplayNormals normals = new DisplayNormals(ref device);
-            normals.setIndexData(indices);
-            VertexDataTangentBinormal[] tb = normals.initNormals(grid);
+            Display(grid, indices, out tb);
 
             TangentSpace shortIndices = new TangentSpace(grid, System.Array.ConvertAll(indices, i => (short)i));
             shortIndices.initTangents();
@@ -52,11 +60,9 @@ namespace StarFightorDemo.Tests
         public void EachDirectionGetsAnArrowOfFourVerticesAndThreeLines()
         {
             int[] indices;
+            VertexDataTangentBinormal[] tb;
             VertexData[] grid = Grid(out indices);
-            GraphicsDevice device = Start.Game().GraphicsDevice;
-            DisplayNormals normals = new DisplayNormals(ref device);
-            normals.setIndexData(indices);
-            normals.initNormals(grid);
+            DisplayNormals normals = Display(grid, indices, out tb);
             List<VertexPositionColor> vertices = Start.Field<List<VertexPositionColor>>(normals, "vertices");
             List<int> lines = Start.Field<List<int>>(normals, "indices");
 
