@@ -78,9 +78,9 @@ namespace StarFightorDemo
                 controls.invoke();
                 controls.processMouseInput(timeDiff);
             }
+            Window.Title = camera.CameraInfo();
             camera.updateCamera();
             audioEngine.Update();
-            Window.Title = camera.CameraInfo();
         }
 
         protected override void Draw(GameTime gameTime)

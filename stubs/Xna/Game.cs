@@ -43,22 +43,22 @@ namespace Microsoft.Xna.Framework
 
     public class GameWindow
     {
-        private string title = "";
+        private string title = "", echoed = "";
         private Stopwatch sinceEcho;
 
         public string Title
         {
             get { return title; }
-            set
-            {
-                if (value == title) return;
-                title = value;
-                if (sinceEcho == null || sinceEcho.Elapsed.TotalSeconds >= 1)
-                {
-                    Console.WriteLine(title);
-                    sinceEcho = Stopwatch.StartNew();
-                }
-            }
+            set { title = value; }
+        }
+
+        // Run each frame: a changed title is echoed once a second has passed since the last echo.
+        internal void echo()
+        {
+            if (title == echoed || (sinceEcho != null && sinceEcho.Elapsed.TotalSeconds < 1)) return;
+            Console.WriteLine(title);
+            echoed = title;
+            sinceEcho = Stopwatch.StartNew();
         }
     }
 
@@ -124,6 +124,7 @@ namespace Microsoft.Xna.Framework
             GameTime gameTime = new GameTime(total, step, total, step);
             Update(gameTime);
             Draw(gameTime);
+            Window.echo();
         }
 
         public void Run()

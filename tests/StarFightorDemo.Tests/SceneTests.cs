@@ -43,7 +43,8 @@ namespace StarFightorDemo.Tests
             Keyboard.SetState(new KeyboardState(Keys.W));
             game.Tick();
             Start.Near(before + new Vector3(0, 0, -1.5f), game.camera.Camerapos);
-            Assert.Contains("CamPos: " + game.camera.Camerapos, game.Window.Title);
+            // The title shows this frame's input, and the position it moved from.
+            Assert.Contains("MoveSpeedZ: -1.5\nCamPos: " + before, game.Window.Title);
 
             Keyboard.SetState(new KeyboardState(Keys.Escape));
             Task run = Task.Run(() => game.Run());
