@@ -43,21 +43,17 @@ namespace Microsoft.Xna.Framework
 
     public class GameWindow
     {
-        private string title = "", echoed = "";
+        private string echoed = "";
         private Stopwatch sinceEcho;
 
-        public string Title
-        {
-            get { return title; }
-            set { title = value; }
-        }
+        public string Title { get; set; } = "";
 
         // Run each frame: a changed title is echoed once a second has passed since the last echo.
         internal void echo()
         {
-            if (title == echoed || (sinceEcho != null && sinceEcho.Elapsed.TotalSeconds < 1)) return;
-            Console.WriteLine(title);
-            echoed = title;
+            if (Title == echoed || (sinceEcho != null && sinceEcho.Elapsed.TotalSeconds < 1)) return;
+            Console.WriteLine(Title);
+            echoed = Title;
             sinceEcho = Stopwatch.StartNew();
         }
     }
