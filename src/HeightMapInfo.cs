@@ -31,11 +31,9 @@ namespace StarFightorDemo
         public float getHeight(Vector3 modelPos)
         {
             Vector3 vertPos = modelPos - heightmapPos;
-            // Scale is truncated to an int here but not in the weights below. A scale below 1
-            // causes division by zero, and positions outside the grid, or on its last row or
-            // column, index out of range.
-            int xCoord = (int)vertPos.X / (int)scale;
-            int zCoord = (int)vertPos.Z / (int)scale;
+            // Positions outside the grid, or on its last row or column, index out of range.
+            int xCoord = (int)(vertPos.X / scale);
+            int zCoord = (int)(vertPos.Z / scale);
             float xWeight = (vertPos.X % scale) / scale;
             float zWeight = (vertPos.Z % scale) / scale;
             // The value is blended along X between neighbouring cells, then along Z.
@@ -46,8 +44,8 @@ namespace StarFightorDemo
         public Vector3 getNormal(Vector3 modelPos)
         {
             Vector3 vertPos = modelPos - heightmapPos;
-            int xCoord = (int)vertPos.X / (int)scale;
-            int zCoord = (int)vertPos.Z / (int)scale;
+            int xCoord = (int)(vertPos.X / scale);
+            int zCoord = (int)(vertPos.Z / scale);
             float xWeight = (vertPos.X % scale) / scale;
             float zWeight = (vertPos.Z % scale) / scale;
             float topHeightX = MathHelper.Lerp(normals[xCoord][zCoord].X, normals[xCoord + 1][zCoord].X, xWeight);

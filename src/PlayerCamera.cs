@@ -264,9 +264,8 @@ namespace StarFightorDemo
 
             //Commands: Springt zum nächsten Punkt, wenn Zeit im gewünschten Zeitraum ist! if statement
 
-            if (gT.TotalGameTime.Milliseconds >= pathList[currentPathPair].ms &&
-                gT.TotalGameTime.Seconds >= pathList[currentPathPair].seconds &&
-                gT.TotalGameTime.Minutes >= pathList[currentPathPair].minutes)
+            if (gT.TotalGameTime >= new TimeSpan(0, 0, pathList[currentPathPair].minutes,
+                pathList[currentPathPair].seconds, pathList[currentPathPair].ms))
             {
                 //Command: Wechselt nur dann zu nächstem Index der Liste, wenn es einen nächsten Index gibt
                 if (currentPathPair < pathList.Count - 1)

@@ -46,7 +46,7 @@ namespace StarFightorDemo.Tests
             PlayerCamera cam = new PlayerCamera(1);
             Assert.Throws<ArgumentOutOfRangeException>(() => cam.updateMovement(At(0)));
             cam.addPair = new CameraPathValuePair(0, 0, 0, 0.1f, 0, 0, 0, 0);
-            cam.addPair = new CameraPathValuePair(0, 1, 0, 0.2f, 0.01f, 0.02f, 1, -1);
+            cam.addPair = new CameraPathValuePair(500, 1, 0, 0.2f, 0.01f, 0.02f, 1, -1);
             cam.addPair = new CameraPathValuePair(0, 2, 0, 0.3f, 0, 0, 0, 0);
 
             cam.updateMovement(At(0));
@@ -57,7 +57,10 @@ namespace StarFightorDemo.Tests
             Assert.Equal(-1f, cam.MoveSpeedZ);
             cam.updateMovement(At(0.5));
             Assert.Equal(0.2f, cam.RightLeftRot);
-            cam.updateMovement(At(1));
+            cam.updateMovement(At(1.2));
+            Assert.Equal(0.2f, cam.RightLeftRot);
+            // 1.5 s has passed, though 2.2 s has the smaller millisecond part.
+            cam.updateMovement(At(2.2));
             Assert.Equal(0.3f, cam.RightLeftRot);
             cam.updateMovement(At(5));
             Assert.Equal(0.3f, cam.RightLeftRot);
