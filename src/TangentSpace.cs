@@ -122,14 +122,14 @@ namespace StarFightorDemo
                 Vector3 temp;
                 // Each face tangent is normalized before summing so large and small triangles
                 // weigh the same.
-                temp = computeTangent(vertexdata[(int) indexdatashort[i]], vertexdata[(int) indexdatashort[i + 1]], vertexdata[(int) indexdatashort[i + 2]]);
+                temp = computeTangent(vertexdata[indexdatashort[i]], vertexdata[indexdatashort[i + 1]], vertexdata[indexdatashort[i + 2]]);
                 temp = Vector3.Normalize(temp);
-                tangents[(int) indexdatashort[i]].tangent = tangents[(int) indexdatashort[i]].tangent + temp;
-                tangents[(int) indexdatashort[i]].count ++;
-                tangents[(int) indexdatashort[i + 1]].tangent = tangents[(int) indexdatashort[i + 1]].tangent + temp;
-                tangents[(int) indexdatashort[i + 1]].count ++;
-                tangents[(int) indexdatashort[i + 2]].tangent = tangents[(int) indexdatashort[i + 2]].tangent + temp;
-                tangents[(int) indexdatashort[i + 2]].count ++;
+                tangents[indexdatashort[i]].tangent = tangents[indexdatashort[i]].tangent + temp;
+                tangents[indexdatashort[i]].count ++;
+                tangents[indexdatashort[i + 1]].tangent = tangents[indexdatashort[i + 1]].tangent + temp;
+                tangents[indexdatashort[i + 1]].count ++;
+                tangents[indexdatashort[i + 2]].tangent = tangents[indexdatashort[i + 2]].tangent + temp;
+                tangents[indexdatashort[i + 2]].count ++;
             }
 
             // A vertex referenced by no triangle keeps count 0, so the division and normalize
@@ -194,14 +194,14 @@ namespace StarFightorDemo
             for (int i = 0; i < indexdatashort.Length; i += 3)
             {
                 Vector3 temp;
-                temp = computeBinormal(vertexdata[(int) indexdatashort[i]], vertexdata[(int) indexdatashort[i + 1]], vertexdata[(int) indexdatashort[i + 2]]);
+                temp = computeBinormal(vertexdata[indexdatashort[i]], vertexdata[indexdatashort[i + 1]], vertexdata[indexdatashort[i + 2]]);
                 temp = Vector3.Normalize(temp);
-                binormals[(int) indexdatashort[i]].tangent = binormals[(int) indexdatashort[i]].tangent + temp;
-                binormals[(int) indexdatashort[i]].count++;
-                binormals[(int) indexdatashort[i + 1]].tangent = binormals[(int) indexdatashort[i + 1]].tangent + temp;
-                binormals[(int) indexdatashort[i + 1]].count++;
-                binormals[(int) indexdatashort[i + 2]].tangent = binormals[(int) indexdatashort[i + 2]].tangent + temp;
-                binormals[(int)  indexdatashort[i + 2]].count++;
+                binormals[indexdatashort[i]].tangent = binormals[indexdatashort[i]].tangent + temp;
+                binormals[indexdatashort[i]].count++;
+                binormals[indexdatashort[i + 1]].tangent = binormals[indexdatashort[i + 1]].tangent + temp;
+                binormals[indexdatashort[i + 1]].count++;
+                binormals[indexdatashort[i + 2]].tangent = binormals[indexdatashort[i + 2]].tangent + temp;
+                binormals[indexdatashort[i + 2]].count++;
             }
 
             for (int i = 0; i < vertexdata.Length; i++)
