@@ -16,7 +16,7 @@ namespace StarFightorDemo
 
         #region Graphic Stuff
         #region Members
-        #region Boltanfang
+        #region Render Targets
         private List<ModelContainer> mContList;
         private List<Light> lightList;
         private RenderTarget2D renderTarget;
@@ -47,7 +47,7 @@ namespace StarFightorDemo
         private DepthStencilBuffer blurMapDepthBufferH;
         private DepthStencilBuffer blurMapDepthBuffer;
         private DepthStencilBuffer motionBlurDepthBuffer;
-        private DepthStencilBuffer aa;
+        private DepthStencilBuffer motionBluredDepthBuffer;
 
         private Texture2D shadowMap;
         private Texture2D screenMap;
@@ -120,9 +120,9 @@ namespace StarFightorDemo
         public SceneManager(ref GraphicsDevice device, ContentManager content, ref Effect effect)
         {
             dev = device;
-            PresentationParameters content1 = dev.PresentationParameters;
-            backBufferHeight = content1.BackBufferHeight;
-            backBufferWidth = content1.BackBufferWidth;
+            PresentationParameters presentation = dev.PresentationParameters;
+            backBufferHeight = presentation.BackBufferHeight;
+            backBufferWidth = presentation.BackBufferWidth;
 
             this.content = content;
 
@@ -147,8 +147,8 @@ namespace StarFightorDemo
 
             // Both calls write into the same two arrays, so each blur pass generates its own
             // direction's offsets again before it hands them on.
-            GenerateGaussianOffsets(false, new Vector2(1.0f / content1.BackBufferWidth, 1.0f / content1.BackBufferHeight));
-            GenerateGaussianOffsets(true, new Vector2(1.0f / content1.BackBufferWidth, 1.0f / content1.BackBufferHeight));
+            GenerateGaussianOffsets(false, new Vector2(1.0f / presentation.BackBufferWidth, 1.0f / presentation.BackBufferHeight));
+            GenerateGaussianOffsets(true, new Vector2(1.0f / presentation.BackBufferWidth, 1.0f / presentation.BackBufferHeight));
 
             currentEffect = effect.Clone(dev);
             #region Terrain
@@ -172,7 +172,7 @@ namespace StarFightorDemo
             blurMapDepthBufferH = new DepthStencilBuffer(device, screenMapRenderTarget.Width, screenMapRenderTarget.Height, DepthFormat.Depth24);
             blurMapDepthBuffer = new DepthStencilBuffer(device, screenMapRenderTarget.Width, screenMapRenderTarget.Height, DepthFormat.Depth24);
             motionBlurDepthBuffer = new DepthStencilBuffer(device, motionBlurRenderTarget.Width, motionBlurRenderTarget.Height, DepthFormat.Depth24);
-            aa = new DepthStencilBuffer(device, motionBlurRenderTarget.Width, motionBlurRenderTarget.Height, DepthFormat.Depth24);
+            motionBluredDepthBuffer = new DepthStencilBuffer(device, motionBlurRenderTarget.Width, motionBlurRenderTarget.Height, DepthFormat.Depth24);
             #endregion
             
             #region Load all models
@@ -205,9 +205,9 @@ namespace StarFightorDemo
         /// </summary>
         public void recreateRenderTargets()
         {
-            PresentationParameters content = dev.PresentationParameters;
-            backBufferHeight = content.BackBufferHeight;
-            backBufferWidth = content.BackBufferWidth;
+            PresentationParameters presentation = dev.PresentationParameters;
+            backBufferHeight = presentation.BackBufferHeight;
+            backBufferWidth = presentation.BackBufferWidth;
             #region Render Targets Initializing
             //MotionBlur  
             blurredHMapRenderTarget = new RenderTarget2D(dev, backBufferWidth, backBufferHeight, 1, dev.DisplayMode.Format);
@@ -223,15 +223,15 @@ namespace StarFightorDemo
             gSampleOffsets = new Vector2[15];
             gSampleWeights = new float[15];
 
-            GenerateGaussianOffsets(false, new Vector2(1.0f / content.BackBufferWidth, 1.0f / content.BackBufferHeight));
-            GenerateGaussianOffsets(true, new Vector2(1.0f / content.BackBufferWidth, 1.0f / content.BackBufferHeight));
+            GenerateGaussianOffsets(false, new Vector2(1.0f / presentation.BackBufferWidth, 1.0f / presentation.BackBufferHeight));
+            GenerateGaussianOffsets(true, new Vector2(1.0f / presentation.BackBufferWidth, 1.0f / presentation.BackBufferHeight));
             #region DS Buffer Stuff
             shadowDepthBuffer = new DepthStencilBuffer(dev, renderTargetSize, renderTargetSize, DepthFormat.Depth24);
             screenMapDepthBuffer = new DepthStencilBuffer(dev, screenMapRenderTarget.Width, screenMapRenderTarget.Height, DepthFormat.Depth24);
             blurMapDepthBufferH = new DepthStencilBuffer(dev, screenMapRenderTarget.Width, screenMapRenderTarget.Height, DepthFormat.Depth24);
             blurMapDepthBuffer = new DepthStencilBuffer(dev, screenMapRenderTarget.Width, screenMapRenderTarget.Height, DepthFormat.Depth24);
             motionBlurDepthBuffer = new DepthStencilBuffer(dev, motionBlurRenderTarget.Width, motionBlurRenderTarget.Height, DepthFormat.Depth24);
-            aa = new DepthStencilBuffer(dev, motionBlurRenderTarget.Width, motionBlurRenderTarget.Height, DepthFormat.Depth24);
+            motionBluredDepthBuffer = new DepthStencilBuffer(dev, motionBlurRenderTarget.Width, motionBlurRenderTarget.Height, DepthFormat.Depth24);
             #endregion
 
         }
@@ -267,8 +267,8 @@ namespace StarFightorDemo
                 {
                     gSampleOffsets[i] = new Vector2(i * viewPortTexelSize.X, 0);
                     gSampleOffsets[i + 1] = new Vector2(-i * viewPortTexelSize.X, 0);
-                    gSampleWeights[i] = 2.0f * GetGaussianDistribution((float)i, 0, 3);
-                    gSampleWeights[i + 1] = 2.0f * GetGaussianDistribution((float)i, 0, 3);
+                    gSampleWeights[i] = 2.0f * GetGaussianDistribution(i, 0, 3);
+                    gSampleWeights[i + 1] = 2.0f * GetGaussianDistribution(i, 0, 3);
                 }
             }
             else
@@ -278,8 +278,8 @@ namespace StarFightorDemo
                     gSampleOffsets[i] = new Vector2(0, i * viewPortTexelSize.Y);
                     gSampleOffsets[i + 1] = new Vector2(0, -i * viewPortTexelSize.Y);
 
-                    gSampleWeights[i] = 2.0f * GetGaussianDistribution(0, (float)i, 3);
-                    gSampleWeights[i + 1] = 2.0f * GetGaussianDistribution(0, (float)i, 3);
+                    gSampleWeights[i] = 2.0f * GetGaussianDistribution(0, i, 3);
+                    gSampleWeights[i + 1] = 2.0f * GetGaussianDistribution(0, i, 3);
                 }
             }
         }
@@ -429,7 +429,7 @@ namespace StarFightorDemo
             Effect motion = content.Load<Effect>("motionblur");
             motion.CurrentTechnique = motion.Techniques["MotionBlur"];
             DepthStencilBuffer oldDSBuffer = dev.DepthStencilBuffer;
-            dev.DepthStencilBuffer = aa;
+            dev.DepthStencilBuffer = motionBluredDepthBuffer;
             dev.SetRenderTarget(0, motionBlured);
             dev.Clear(Color.White);
             using (SpriteBatch batch = new SpriteBatch(dev))
@@ -441,8 +441,7 @@ namespace StarFightorDemo
                 // TextureSize and ViewportSize are both set to the source map's size, so the
                 // output target must be the same size as the screen for a 1:1 mapping.
                 Vector2 texSize = new Vector2(motionBlurMap.Width, motionBlurMap.Height);
-                Matrix transform=new Matrix();
-                transform = Matrix.Identity;
+                Matrix transform = Matrix.Identity;
                 motion.Parameters["TextureSize"].SetValue(texSize);
                 motion.Parameters["ViewportSize"].SetValue(texSize);
                 motion.Parameters["MatrixTransform"].SetValue(transform);
@@ -541,32 +540,31 @@ namespace StarFightorDemo
         /// <param name="cam">The camera to generate the map from.</param>
         public void generateBlurMap(ref PlayerCamera cam, ref GraphicsDevice d)
         {
-            Effect blurH = content.Load<Effect>("spritebatch");
-            blurH.CurrentTechnique = blurH.Techniques["BlurHorizontal"];
+            Effect blur = content.Load<Effect>("spritebatch");
+            blur.CurrentTechnique = blur.Techniques["BlurHorizontal"];
             DepthStencilBuffer oldDSBuffer = dev.DepthStencilBuffer;
             dev.DepthStencilBuffer = blurMapDepthBufferH;
             dev.SetRenderTarget(0, blurredHMapRenderTarget);
             dev.Clear(Color.White);
 
             sprite.Begin(SpriteBlendMode.None, SpriteSortMode.Deferred, SaveStateMode.None);
-            blurH.Begin();
+            blur.Begin();
             Vector2 texSize = new Vector2(screenMap.Width, screenMap.Height);
-            Matrix transform = new Matrix();
-            transform = Matrix.Identity;
-            blurH.Parameters["TextureSize"].SetValue(texSize);
-            blurH.Parameters["ViewportSize"].SetValue(texSize);
-            blurH.Parameters["MatrixTransform"].SetValue(transform);
-            blurH.Parameters["screenMap"].SetValue(screenMap);
+            Matrix transform = Matrix.Identity;
+            blur.Parameters["TextureSize"].SetValue(texSize);
+            blur.Parameters["ViewportSize"].SetValue(texSize);
+            blur.Parameters["MatrixTransform"].SetValue(transform);
+            blur.Parameters["screenMap"].SetValue(screenMap);
             GenerateGaussianOffsets(true, new Vector2(1.0f / backBufferWidth, 1.0f / backBufferHeight));
-            blurH.Parameters["sampleOffsets"].SetValue(gSampleOffsets);
-            blurH.Parameters["sampleWeights"].SetValue(gSampleWeights);
-            foreach (EffectPass pass in blurH.CurrentTechnique.Passes)
+            blur.Parameters["sampleOffsets"].SetValue(gSampleOffsets);
+            blur.Parameters["sampleWeights"].SetValue(gSampleWeights);
+            foreach (EffectPass pass in blur.CurrentTechnique.Passes)
             {
                 pass.Begin();
                 sprite.Draw(screenMap, new Rectangle(0, 0, backBufferWidth, backBufferHeight), Color.White);//Blur
                 pass.End();
             }
-            blurH.End();
+            blur.End();
             sprite.End();
             dev.SetRenderTarget(0, null);
             dev.DepthStencilBuffer = oldDSBuffer;
@@ -579,22 +577,22 @@ namespace StarFightorDemo
 
 
             sprite.Begin(SpriteBlendMode.None, SpriteSortMode.Deferred, SaveStateMode.None);
-            blurH.CurrentTechnique = blurH.Techniques["BlurVertical"];
-            blurH.Begin();
-            blurH.Parameters["TextureSize"].SetValue(texSize);
-            blurH.Parameters["ViewportSize"].SetValue(texSize);
-            blurH.Parameters["MatrixTransform"].SetValue(transform);
-            blurH.Parameters["blurHorizontalMap"].SetValue(blurredHScreenMap);
+            blur.CurrentTechnique = blur.Techniques["BlurVertical"];
+            blur.Begin();
+            blur.Parameters["TextureSize"].SetValue(texSize);
+            blur.Parameters["ViewportSize"].SetValue(texSize);
+            blur.Parameters["MatrixTransform"].SetValue(transform);
+            blur.Parameters["blurHorizontalMap"].SetValue(blurredHScreenMap);
             GenerateGaussianOffsets(false, new Vector2(1.0f / backBufferWidth, 1.0f / backBufferHeight));
-            blurH.Parameters["sampleOffsets"].SetValue(gSampleOffsets);
-            blurH.Parameters["sampleWeights"].SetValue(gSampleWeights);
-            foreach (EffectPass pass in blurH.CurrentTechnique.Passes)
+            blur.Parameters["sampleOffsets"].SetValue(gSampleOffsets);
+            blur.Parameters["sampleWeights"].SetValue(gSampleWeights);
+            foreach (EffectPass pass in blur.CurrentTechnique.Passes)
             {
                 pass.Begin();
                 sprite.Draw(blurredHScreenMap, new Rectangle(0, 0, backBufferWidth, backBufferHeight), Color.White);//Blur
                 pass.End();
             }
-            blurH.End();
+            blur.End();
             sprite.End();
 
             dev.SetRenderTarget(0, null);
