@@ -17,68 +17,68 @@ namespace StarFightorDemo
     public class InputControls
     {
         MouseState originalMouseState;
-        PlayerCamera c;
+        PlayerCamera camera;
         GraphicsDevice device;
         float rotationSpeed;
         float travelSpeed;
         SoundBank soundBank;
-        Cue engineQue;
+        Cue engineCue;
         private float vibrationAmount = 0.0f;
         private float basicSpeed = 0.0f;
         private float limit = 300.0f;
         public InputControls(ref PlayerCamera cam, ref GraphicsDevice dRef, ref SoundBank soundBank)
         {
-            c = cam;
+            camera = cam;
             travelSpeed = 1.5f;
             rotationSpeed = 0.1f;
             device = dRef;
             this.soundBank = soundBank;
-            engineQue = soundBank.GetCue("engine");
+            engineCue = soundBank.GetCue("engine");
             // The cue is started and then paused straight away, so later Resume and Pause calls
             // can toggle it without recreating it.
-            engineQue.Play();
-            engineQue.Pause();
+            engineCue.Play();
+            engineCue.Pause();
         }
         public void invoke()
         {
             KeyboardState keybState = Keyboard.GetState();
             // This base speed applies every frame even with no key held. It is currently zero.
-            c.MoveSpeedZ = -basicSpeed;
+            camera.MoveSpeedZ = -basicSpeed;
             if (keybState.IsKeyDown(Keys.W))
             {
-                if (engineQue.IsPaused) engineQue.Resume();
-                c.MoveSpeedZ = -basicSpeed - travelSpeed;
+                if (engineCue.IsPaused) engineCue.Resume();
+                camera.MoveSpeedZ = -basicSpeed - travelSpeed;
             }
             // Releasing W pauses the engine sound. Later keys in this method can resume it in the
             // same frame.
             if (keybState.IsKeyUp(Keys.W))
-                if (engineQue.IsPlaying) engineQue.Pause();
+                if (engineCue.IsPlaying) engineCue.Pause();
             if (keybState.IsKeyDown(Keys.S))
             {
-                if (engineQue.IsPaused) engineQue.Resume();
+                if (engineCue.IsPaused) engineCue.Resume();
                 // Backing off runs at half speed. If W and S are both held, S wins because it is
                 // set later.
-                c.MoveSpeedZ = travelSpeed / 2;
+                camera.MoveSpeedZ = travelSpeed / 2;
             }
             if (keybState.IsKeyDown(Keys.A))
             {
-                if (engineQue.IsPaused) engineQue.Resume();
-                c.MoveSpeedX = -travelSpeed;
+                if (engineCue.IsPaused) engineCue.Resume();
+                camera.MoveSpeedX = -travelSpeed;
             }
             if (keybState.IsKeyDown(Keys.D))
             {
-                if (engineQue.IsPaused) engineQue.Resume();
-                c.MoveSpeedX = travelSpeed;
+                if (engineCue.IsPaused) engineCue.Resume();
+                camera.MoveSpeedX = travelSpeed;
             }
             if (keybState.IsKeyDown(Keys.Q))
             {
-                if (engineQue.IsPaused) engineQue.Resume();
-                c.RollRot = rotationSpeed;
+                if (engineCue.IsPaused) engineCue.Resume();
+                camera.RollRot = rotationSpeed;
             }
             if (keybState.IsKeyDown(Keys.E))
             {
-                if (engineQue.IsPaused) engineQue.Resume();
-                c.RollRot = -rotationSpeed;
+                if (engineCue.IsPaused) engineCue.Resume();
+                camera.RollRot = -rotationSpeed;
             }
         }
         public void initMouse()
@@ -96,59 +96,59 @@ namespace StarFightorDemo
             {
                 moved = true;
                 vibrationAmount = 0.5f;
-                c.MoveSpeedZ = -travelSpeed;
+                camera.MoveSpeedZ = -travelSpeed;
             }
             if (gState.IsButtonDown(Buttons.B))
             {
                 moved = true;
                 vibrationAmount = 0.3f;
-                c.MoveSpeedZ = travelSpeed / 2;
+                camera.MoveSpeedZ = travelSpeed / 2;
             }
             if (gState.IsButtonDown(Buttons.LeftShoulder))
             {
                 moved = true;
-                c.MoveSpeedX = -travelSpeed;
+                camera.MoveSpeedX = -travelSpeed;
             }
             if (gState.IsButtonDown(Buttons.RightShoulder))
             {
                 moved = true;
-                c.MoveSpeedX = travelSpeed;
+                camera.MoveSpeedX = travelSpeed;
             }
             if (gState.IsButtonDown(Buttons.LeftTrigger))
             {
                 moved = true;
                 vibrationAmount = 1.0f;
                 // Gamepad roll is 3/8 of the keyboard rate: 0.1 * 3 / 8 = 0.0375 per frame.
-                c.RollRot = (3.0f * rotationSpeed / 8.0f);
+                camera.RollRot = (3.0f * rotationSpeed / 8.0f);
             }
             if (gState.IsButtonDown(Buttons.RightTrigger))
             {
                 moved = true;
                 vibrationAmount = 1.0f;
-                c.RollRot = -(3.0f * rotationSpeed / 8.0f);
+                camera.RollRot = -(3.0f * rotationSpeed / 8.0f);
             }
             // Rumble is reset every frame with no input, so it does not stay on after the buttons
             // are released.
             if (!moved)
             {
-                if (engineQue.IsPlaying)
+                if (engineCue.IsPlaying)
                 {
-                    engineQue.Pause();
+                    engineCue.Pause();
                 }
                 vibrationAmount = 0.0f;
                 GamePad.SetVibration(PlayerIndex.One, vibrationAmount, vibrationAmount);
             }
             else
             {
-                if (engineQue.IsPaused) engineQue.Resume();
+                if (engineCue.IsPaused) engineCue.Resume();
                 GamePad.SetVibration(PlayerIndex.One, vibrationAmount, vibrationAmount);
             }
             float xVal = gState.ThumbSticks.Left.X;
             float yVal = gState.ThumbSticks.Left.Y;
             // The stick is read even inside its dead zone, so small values still add a slight
             // turn. Pushing up gives a negative pitch.
-            c.UpDownRot -= rotationSpeed * yVal / 4;
-            c.RightLeftRot -= rotationSpeed * xVal / 4;
+            camera.UpDownRot -= rotationSpeed * yVal / 4;
+            camera.RightLeftRot -= rotationSpeed * xVal / 4;
         }
         public void processMouseInput(float timeDiff)
         {
@@ -159,8 +159,8 @@ namespace StarFightorDemo
             {
                 float xDifference = currentMouseState.X - originalMouseState.X;
                 float yDifference = currentMouseState.Y - originalMouseState.Y;
-                c.UpDownRot -= rotationSpeed * yDifference *timeDiff;
-                c.RightLeftRot -= rotationSpeed * xDifference *timeDiff;
+                camera.UpDownRot -= rotationSpeed * yDifference *timeDiff;
+                camera.RightLeftRot -= rotationSpeed * xDifference *timeDiff;
                 // Re-centring keeps each frame's difference relative to the centre and keeps the
                 // cursor from hitting the window edge.
                 Mouse.SetPosition(device.Viewport.Width / 2, device.Viewport.Height / 2);

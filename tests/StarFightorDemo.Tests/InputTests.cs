@@ -17,7 +17,7 @@ namespace StarFightorDemo.Tests
             GraphicsDevice device = Start.Game().GraphicsDevice;
             SoundBank soundBank = new SoundBank(new AudioEngine("Content/Audio/engine.xgs"), "Content/Audio/Sound Bank.xsb");
             controls = new InputControls(ref cam, ref device, ref soundBank);
-            engine = Start.Field<Cue>(controls, "engineQue");
+            engine = Start.Field<Cue>(controls, "engineCue");
         }
 
         [Fact]
