@@ -242,10 +242,10 @@ namespace StarFightorDemo
         /// </summary>
         public Matrix setupCamera()
         {
-            Vector3 test = camerapos + new Vector3(0, 0, -1);
+            Vector3 target = camerapos + new Vector3(0, 0, -1);
             viewMatrix = Matrix.CreateLookAt(
                 camerapos,
-                test,
+                target,
                 Cameraup);
             oldviewMatrix = viewMatrix;
             return viewMatrix;
@@ -287,11 +287,11 @@ namespace StarFightorDemo
             oldprojectionMatrix = projectionMatrix;
             // Rotation angles are applied this frame only; they are treated as per-frame
             // increments, not absolute angles.
-            Quaternion rotation = Quaternion.CreateFromAxisAngle(new Vector3(1, 0, 0), UpDownRot); //Geht nach oben/unten
-            Quaternion rotation2 = Quaternion.CreateFromAxisAngle(new Vector3(0, 1, 0), RightLeftRot);//geht nach rechts/links
-            Quaternion rotation3 = Quaternion.CreateFromAxisAngle(new Vector3(0, 0, 1), RollRot);//rotiert sich ws/gs
+            Quaternion upDownRotation = Quaternion.CreateFromAxisAngle(new Vector3(1, 0, 0), UpDownRot); //Geht nach oben/unten
+            Quaternion rightLeftRotation = Quaternion.CreateFromAxisAngle(new Vector3(0, 1, 0), RightLeftRot);//geht nach rechts/links
+            Quaternion rollRotation = Quaternion.CreateFromAxisAngle(new Vector3(0, 0, 1), RollRot);//rotiert sich ws/gs
 
-            Quaternion combination = rotation * rotation2 * rotation3;
+            Quaternion combination = upDownRotation * rightLeftRotation * rollRotation;
             // Each frame's increment is multiplied onto the running orientation, so small turns
             // add up over time.
             CurrentRotation *= combination;
