@@ -27,7 +27,7 @@ namespace StarFightorDemo
         Vector3 specularColor;
         VertexBuffer terrainvertexdata;
         IndexBuffer terrainindexdata;
-        VertexDeclaration terrainvertexdeclatation;
+        VertexDeclaration terrainvertexdeclaration;
         
         #endregion
 
@@ -62,7 +62,7 @@ namespace StarFightorDemo
             this.specularColor = new Vector3(0.5f, 0.5f, 0.5f);
             // The declaration uses VertexDataTangentBinormal elements, so terraindatatb must be
             // filled before drawing.
-            terrainvertexdeclatation = new VertexDeclaration(device, VertexDataTangentBinormal.VertexElements);
+            terrainvertexdeclaration = new VertexDeclaration(device, VertexDataTangentBinormal.VertexElements);
         }
         #endregion
 
@@ -151,20 +151,20 @@ namespace StarFightorDemo
         /// </summary>
         public Vector4 getterraindimensions()
         {
-            float tempx = 0;
-            float tempz = 0;
+            float minx = 0;
+            float minz = 0;
             float maxx = 0;
             float maxz = 0;
 
             foreach (VertexData point in terraindata)
             {
-                if (point.Position.X < tempx) tempx = point.Position.X;
-                if (point.Position.Z < tempz) tempz = point.Position.Z;
+                if (point.Position.X < minx) minx = point.Position.X;
+                if (point.Position.Z < minz) minz = point.Position.Z;
                 if (point.Position.X > maxx) maxx = point.Position.X;
                 if (point.Position.Z > maxz) maxz = point.Position.Z;
             }
 
-            return new Vector4(tempx, tempz, maxx, maxz);
+            return new Vector4(minx, minz, maxx, maxz);
         }
 
         /// <summary>
@@ -182,8 +182,8 @@ namespace StarFightorDemo
         /// </summary>
         public int calctreecount(){
             Vector4 temp = getterraindimensions();
-            float height = temp.Z - temp.X;
-            return ((int)height / (int)this.treespace);
+            float width = temp.Z - temp.X;
+            return ((int)width / (int)this.treespace);
         }
 
        
@@ -326,7 +326,7 @@ namespace StarFightorDemo
                 {
 
                     pass.Begin();
-                    device.VertexDeclaration = terrainvertexdeclatation;
+                    device.VertexDeclaration = terrainvertexdeclaration;
                     device.Indices = terrainindexdata;
                     device.Vertices[0].SetSource(terrainvertexdata, 0, VertexDataTangentBinormal.SizeInBytes);
                     // Triangle count is the index count divided by three, e.g. 6000 indices give
