@@ -12,7 +12,7 @@ namespace StarFightorDemo
         private SceneManager modelmanager;
         private HeightMapInfo heightmapinfo;
         private Texture2D treerestriction;
-        private Color[] heigthinfo;
+        private Color[] restrictioninfo;
         private int size;
         private int treespace;
         private int width;
@@ -43,8 +43,8 @@ namespace StarFightorDemo
             treerestriction=Content.Load<Texture2D>(path);
             width = treerestriction.Width;
             height = treerestriction.Height;
-            heigthinfo = new Color[height * width];
-            treerestriction.GetData<Color>(heigthinfo);
+            restrictioninfo = new Color[height * width];
+            treerestriction.GetData<Color>(restrictioninfo);
         }
 
         /*
@@ -54,7 +54,6 @@ namespace StarFightorDemo
         public void placetrees(ModelContainer tree, int border, Vector3 scale,bool posatnormal, ref GraphicsDevice device)
         {
             // settreerestriction must be called first, or checkTreeAllowed has no pixel data.
-            ManagedModel[] result = new ManagedModel[size * size];
             Vector3 mapStartpos = heightmapinfo.getHeightMapStartpos();
             for (int x = 0; x < size; x++)
             {
@@ -128,7 +127,7 @@ namespace StarFightorDemo
             // Pixel index is row-major: posy picks the row and posx the column, so the buffer from
             // GetData must hold width*height colors. Only a red channel strictly above border
             // allows a tree.
-            if ((heigthinfo[width * posy + posx]).R > border)
+            if ((restrictioninfo[width * posy + posx]).R > border)
                 return true;
             return false;
         }
