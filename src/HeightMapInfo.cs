@@ -48,15 +48,15 @@ namespace StarFightorDemo
             int zCoord = (int)(vertPos.Z / scale);
             float xWeight = (vertPos.X % scale) / scale;
             float zWeight = (vertPos.Z % scale) / scale;
-            float topHeightX = MathHelper.Lerp(normals[xCoord][zCoord].X, normals[xCoord + 1][zCoord].X, xWeight);
-            float bottomHeightX = MathHelper.Lerp(normals[xCoord][zCoord + 1].X, normals[xCoord + 1][zCoord + 1].X, xWeight);
-            float topHeightY = MathHelper.Lerp(normals[xCoord][zCoord].Y, normals[xCoord + 1][zCoord].Y, xWeight);
-            float bottomHeightY = MathHelper.Lerp(normals[xCoord][zCoord + 1].Y, normals[xCoord + 1][zCoord + 1].Y, xWeight);
-            float topHeightZ = MathHelper.Lerp(normals[xCoord][zCoord].Z, normals[xCoord + 1][zCoord].Z, xWeight);
-            float bottomHeightZ = MathHelper.Lerp(normals[xCoord][zCoord + 1].Z, normals[xCoord + 1][zCoord + 1].Z, xWeight);
-            float x = MathHelper.Lerp(topHeightX, bottomHeightX, zWeight);
-            float y = MathHelper.Lerp(topHeightY, bottomHeightY, zWeight);
-            float z = MathHelper.Lerp(topHeightZ, bottomHeightZ, zWeight);
+            float topNormalX = MathHelper.Lerp(normals[xCoord][zCoord].X, normals[xCoord + 1][zCoord].X, xWeight);
+            float bottomNormalX = MathHelper.Lerp(normals[xCoord][zCoord + 1].X, normals[xCoord + 1][zCoord + 1].X, xWeight);
+            float topNormalY = MathHelper.Lerp(normals[xCoord][zCoord].Y, normals[xCoord + 1][zCoord].Y, xWeight);
+            float bottomNormalY = MathHelper.Lerp(normals[xCoord][zCoord + 1].Y, normals[xCoord + 1][zCoord + 1].Y, xWeight);
+            float topNormalZ = MathHelper.Lerp(normals[xCoord][zCoord].Z, normals[xCoord + 1][zCoord].Z, xWeight);
+            float bottomNormalZ = MathHelper.Lerp(normals[xCoord][zCoord + 1].Z, normals[xCoord + 1][zCoord + 1].Z, xWeight);
+            float x = MathHelper.Lerp(topNormalX, bottomNormalX, zWeight);
+            float y = MathHelper.Lerp(topNormalY, bottomNormalY, zWeight);
+            float z = MathHelper.Lerp(topNormalZ, bottomNormalZ, zWeight);
             Vector3 ret = new Vector3(x, y, z);
             // Renormalized because linearly blending unit normals shortens them.
             ret.Normalize();
