@@ -110,24 +110,24 @@ namespace StarFightorDemo
             vertices.Add(new VertexPositionColor(position+end, color));
             vertices.Add(new VertexPositionColor(position+end2, Color.White));
             vertices.Add(new VertexPositionColor(position+end3, Color.White));
-            // The last index written so far is helper + 3 of the previous arrow, so one more than
-            // it is the first vertex of this arrow. This holds only while every arrow adds exactly
-            // four vertices.
+            // The last index written so far is firstIndex + 3 of the previous arrow, so one more
+            // than it is the first vertex of this arrow. This holds only while every arrow adds
+            // exactly four vertices.
             int count = indices.Count;
-            int helper;
+            int firstIndex;
             if (count > 0)
             {
-                helper = indices[count - 1];
-                helper++;
+                firstIndex = indices[count - 1];
+                firstIndex++;
             }
-            else helper = 0;
+            else firstIndex = 0;
             
-            indices.Add(helper);
-            indices.Add(helper + 1);
-            indices.Add(helper + 1);
-            indices.Add(helper + 2);
-            indices.Add(helper + 1);
-            indices.Add(helper + 3);
+            indices.Add(firstIndex);
+            indices.Add(firstIndex + 1);
+            indices.Add(firstIndex + 1);
+            indices.Add(firstIndex + 2);
+            indices.Add(firstIndex + 1);
+            indices.Add(firstIndex + 3);
         }
         public void DrawNormals(Matrix world, Matrix projection, PlayerCamera cam)
         {
